@@ -6,15 +6,8 @@ using System.Net;
 using Microsoft.Win32;
 
 using OSIsoft.AF;
-using OSIsoft.AF.Asset;
-using OSIsoft.AF.Diagnostics;
-using OSIsoft.AF.Time;
-using OSIsoft.Analytics.SDK;
 using OSIsoft.AN.Service;
-using OSIsoft.Setup.Common.Installation;
-using OSIsoft.Setup.Common.UI;
 using OSIsoft.Setup.Common.Utilities;
-using OSIsoft.Setup.Common.Validation;
 
 namespace OSIsoft.Setup.Analytics
 {
@@ -62,7 +55,7 @@ namespace OSIsoft.Setup.Analytics
             // Every path below is built from PIHOME64, so stop early when it is undefined.
             if (PIdirectory.GetPihome64() == null)
             {
-                LogInfo?.Invoke($"Cannot retrieve AF Server name from config file because PIHOM64 is not defined.");
+                LogInfo?.Invoke($"Cannot retrieve AF Server name from config file because PIHOME64 is not defined.");
                 return null;
             }
             if (!File.Exists(AnalysisManagerFullPath))
