@@ -3,8 +3,6 @@ using System.Configuration;
 using System.IO;
 using System.Net;
 
-using Microsoft.Win32;
-
 using OSIsoft.AF;
 using OSIsoft.AN.Service;
 using OSIsoft.Setup.Common.Utilities;
