@@ -53,7 +53,7 @@ namespace OSIsoft.Setup.Analytics
             // Every path below is built from PIHOME64, so stop early when it is undefined.
             if (PIdirectory.GetPihome64() == null)
             {
-                LogInfo?.Invoke($"Cannot retrieve AF Server name from config file because PIHOME64 is not defined.");
+                LogInfo?.Invoke("Cannot retrieve AF Server name from config file because PIHOME64 is not defined.");
                 return null;
             }
             if (!File.Exists(AnalysisManagerFullPath))
